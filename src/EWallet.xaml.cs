@@ -1274,6 +1274,7 @@ namespace EWalletAsm
             {
                 icons.Add(xmlCat.Icon);
             }
+            newCategory.AllIcons = icons;
             newCategory.IsEdit = true;
             newCategory.ShowDialog();
             if (newCategory.DialogResult.HasValue && newCategory.DialogResult == true)
