@@ -13,6 +13,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Input;
 using System.Collections.Specialized;
 using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 
 using VistaBridge.UI;
@@ -640,7 +641,7 @@ namespace EWalletAsm
             {
                 if (!Stuff.Remove(st))
                     return;
-                foreach (MenuItem mi in Categories.Items)
+                foreach (MenuItem mi in Categories.Items.OfType<MenuItem>())
                 {
                     if ((mi.CommandParameter as Category).Id == (st.Data as Category).Id)
                     {
@@ -715,10 +716,11 @@ namespace EWalletAsm
                 dlg.ValidateNames = true;
                 if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    FileStream fs = new FileStream(dlg.FileName, FileMode.Create, FileAccess.Write);
-                    doc.Save(fs);
-                    fs.Flush();
-                    fs.Dispose();
+                    using (FileStream fs = new FileStream(dlg.FileName, FileMode.Create, FileAccess.Write))
+                    {
+                        doc.Save(fs);
+                        fs.Flush();
+                    }
                 }
             }
         }
@@ -1282,7 +1284,7 @@ namespace EWalletAsm
                 st.Name = newCategory.CategoryName;
                 st.Icon = newCategory.CategoryIcon;
                 (st.Data as Category).Name = newCategory.CategoryName;
-                foreach (MenuItem mi in Categories.Items)
+                foreach (MenuItem mi in Categories.Items.OfType<MenuItem>())
                 {
                     if ((mi.CommandParameter as Category).Id == (st.Data as Category).Id)
                     {
