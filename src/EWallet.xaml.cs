@@ -938,7 +938,7 @@ namespace EWalletAsm
         /// Wired to the right button. Selects the TreeViewItem under the pointer so the commands
         /// act on it, then opens the category or record menu. Clicks outside any item do nothing.
         /// </summary>
-        private void OnLeftMouse(object sender, MouseButtonEventArgs e)
+        private void OnRightMouseDown(object sender, MouseButtonEventArgs e)
         {
             DependencyObject obj = (DependencyObject)e.OriginalSource;
 
@@ -1008,14 +1008,14 @@ namespace EWalletAsm
                         // Each record's Data must be an ObservableCollection<EStuff>.
                         foreach (EStuff value in (ObservableCollection<EStuff>)itm.Data)
                         {
-                            XmlNode _value_node = item_node.AppendChild(doc.CreateElement("item"));
+                            XmlNode value_node = item_node.AppendChild(doc.CreateElement("item"));
                             attr = doc.CreateAttribute("Name");
                             attr.Value = value.Name;
-                            _value_node.Attributes.Append(attr);
+                            value_node.Attributes.Append(attr);
                             attr = doc.CreateAttribute("GUID");
                             attr.Value = value.ItemGuid.ToString();
-                            _value_node.Attributes.Append(attr);
-                            _value_node.InnerText = value.Value;
+                            value_node.Attributes.Append(attr);
+                            value_node.InnerText = value.Value;
                         }
                     }
 
@@ -1055,7 +1055,7 @@ namespace EWalletAsm
             // A failed save leaves the page dirty. Apply disables itself once the page is clean,
             // so focus moves to the New button.
             IsDirty = !Apply();
-            ControlCenter.FocusHelper.Focus(Button_8);
+            ControlCenter.FocusHelper.Focus(NewButton);
         }
         /// <summary>
         /// Renders a record's fields as text, one "Name: Value" line each. For example, fields
