@@ -712,7 +712,7 @@ namespace EWalletAsm
                 System.Windows.Forms.SaveFileDialog dlg = new System.Windows.Forms.SaveFileDialog();
                 dlg.FileName = Environment.GetFolderPath(Environment.SpecialFolder.Personal)+"\\wallet.xml";
                 dlg.DefaultExt = ".xml";
-                dlg.Filter = InfraTools.GetString("FilterXML"); ;
+                dlg.Filter = InfraTools.GetString("FilterXML");
                 dlg.ValidateNames = true;
                 if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
@@ -800,7 +800,7 @@ namespace EWalletAsm
                     // Matches existing tree nodes by category Id, not by name.
                     foreach (Stuff sstuff in Stuff)
                     {
-                        if ((sstuff.Data as Category).Id == (e.Parameter as Category).Id)
+                        if ((sstuff.Data as Category).Id == cat.Id)
                         {
                             st = sstuff;
                             add = true;
@@ -809,10 +809,10 @@ namespace EWalletAsm
                     }
                     if (!add && st != null)
                     {
-                        Stuff newStuff = new Stuff((e.Parameter as Category).Name);
+                        Stuff newStuff = new Stuff(cat.Name);
                         newStuff.IsContainer = true;
-                        newStuff.Icon = (e.Parameter as Category).Icon;
-                        newStuff.Data = (e.Parameter as Category);
+                        newStuff.Icon = cat.Icon;
+                        newStuff.Data = cat;
                         newStuff.Id = Guid.NewGuid();
                         Stuff.Add(newStuff);
                         st = newStuff;
@@ -821,7 +821,7 @@ namespace EWalletAsm
                     {
                         foreach (Category xmlCat in _categories)
                         {
-                            if (xmlCat.Id == (e.Parameter as Category).Id)
+                            if (xmlCat.Id == cat.Id)
                             {
                                 Stuff newStuff = new Stuff(xmlCat.Name);
                                 newStuff.IsContainer = true;
@@ -1116,7 +1116,7 @@ namespace EWalletAsm
                 if (offset < 0)
                 {
                     if (lastStuff != null && parentStuff != null 
-                        && parentStuff != null && parentStuff.IndexOf(lastStuff) != -1 
+                        && parentStuff.IndexOf(lastStuff) != -1 
                         && parentStuff.IndexOf(sourceStuff) != -1)
                     {
                         // Neighbours are adjacent, so ObservableCollection.Move swaps them. For
